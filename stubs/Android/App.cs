@@ -77,7 +77,7 @@ namespace Android.App
         public string Title, Message;
         internal (string Text, EventHandler<DialogClickEventArgs> Handler) Positive, Negative;
         AlertDialog(Context context) : base(context) { }
-        public override string ToString() => $"{Title} | {Message} | [{Positive.Text}] [{Negative.Text}]";
+        public override string ToString() => $"{Title} | {Message} |" + (Positive.Text == null ? "" : $" [{Positive.Text}]") + (Negative.Text == null ? "" : $" [{Negative.Text}]");
 
         public class Builder
         {

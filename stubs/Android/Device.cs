@@ -224,7 +224,7 @@ namespace AndroidHost
         /// <summary>Answers the pending permission request.</summary>
         public static void Permission(bool grant)
         {
-            var (activity, permissions, code) = PermissionRequest.Value;
+            var (activity, permissions, code) = PermissionRequest ?? throw new InvalidOperationException("no permission request");
             var results = permissions.Select(_ => grant ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied).ToArray();
             PermissionRequest = null;
             if (grant) Granted.UnionWith(permissions);
@@ -234,7 +234,7 @@ namespace AndroidHost
         /// <summary>Answers the pending StartActivityForResult: null data for a photo, one Uri in Data, several in ClipData.</summary>
         public static void Result(Result result, params string[] uris)
         {
-            var (activity, code) = ResultRequest.Value;
+            var (activity, code) = ResultRequest ?? throw new InvalidOperationException("no activity waits for a result");
             ResultRequest = null;
             Intent data = null;
             if (uris.Length == 1) data = new Intent { Data = Android.Net.Uri.Parse(uris[0]) };

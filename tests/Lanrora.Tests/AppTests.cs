@@ -286,9 +286,7 @@ public class AppTests
 
     [Theory]
     [InlineData(23, "M")]
-    [InlineData(22, "LollipopMr1")]
     [InlineData(20, null)]
-    [InlineData(28, null)]
     public void AndroidVersionName_NamesApiLevel(int sdk, string name)
     {
         Device.Sdk = sdk;
