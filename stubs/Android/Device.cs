@@ -120,6 +120,7 @@ namespace AndroidHost
             Run(Close);
             App = app;
             PackageName = XDocument.Load(Path.Combine(System.AppContext.BaseDirectory, "Properties", "AndroidManifest.xml")).Root.Attribute("package").Value;
+            if (Folder != null) Directory.Delete(Folder, true);
             Folder = Directory.CreateTempSubdirectory("device-").FullName;
             Online = true;
             Sdk = 24;
@@ -167,14 +168,13 @@ namespace AndroidHost
         }
 
         // ---- resources of the app: Resource.designer.cs gives the names, Resources/ the values
-        static FieldInfo[] Ids(string kind) =>
-            App.GetTypes().First(t => t.Name == "Resource" && !t.IsNested).GetNestedType(kind)?.GetFields() ?? Array.Empty<FieldInfo>();
+        static IEnumerable<FieldInfo> Ids(string kind = null) => App.GetTypes().First(t => t.Name == "Resource" && !t.IsNested)
+            .GetNestedTypes().Where(k => kind == null || k.Name == kind).SelectMany(k => k.GetFields());
 
         internal static string Name(string kind, int id) =>
             Ids(kind).FirstOrDefault(f => (int)f.GetValue(null) == id)?.Name ?? throw new Android.Content.Res.Resources.NotFoundException();
 
-        internal static bool Known(int id) =>
-            App.GetTypes().First(t => t.Name == "Resource" && !t.IsNested).GetNestedTypes().Any(k => Ids(k.Name).Any(f => (int)f.GetValue(null) == id));
+        internal static bool Known(int id) => Ids().Any(f => (int)f.GetValue(null) == id);
 
         internal static string Resource(params string[] path) => Path.Combine(new[] { System.AppContext.BaseDirectory, "Resources" }.Concat(path).ToArray());
 
