@@ -93,18 +93,20 @@ namespace Android.Webkit
             if (url != null) Device.Post(() => { if (!Owner.IsFinishing) client.OnPageFinished(this, url); });
         }
 
+        bool Current(int id) => id == navigation && !Owner.IsFinishing;
+
         void Start(string url, int id)
         {
-            if (id != navigation || Owner.IsFinishing) return;
+            if (!Current(id)) return;
             started = url;
             client.OnPageStarted(this, url, null);
-            if (id == navigation) Fetch(url, id);
+            if (Current(id)) Fetch(url, id);
         }
 
         async void Fetch(string url, int id)
         {
-            HttpResponseMessage response;
-            string page;
+            HttpResponseMessage response = null;
+            string page = null, error = null;
             try
             {
                 if (!Device.Online) throw new HttpRequestException("net::ERR_INTERNET_DISCONNECTED");
@@ -113,22 +115,21 @@ namespace Android.Webkit
             }
             catch (Exception e)
             {
-                if (id != navigation || Owner.IsFinishing) return;
-                started = null;
-                client.OnReceivedError(this, ClientError.HostLookup, e.Message, url);
-                return;
+                error = e.Message;
             }
-            if (id != navigation || Owner.IsFinishing) return;
+            if (!Current(id)) return;
             started = null;
-            if (response.Headers.Location != null)
-            {
+            if (error != null)
+                client.OnReceivedError(this, ClientError.HostLookup, error, url);
+            else if (response.Headers.Location != null)
                 Follow(new Uri(new Uri(url), response.Headers.Location).ToString());
-                return;
+            else
+            {
+                Url = url;
+                Title = Regex.Match(page, "<title>(.*?)</title>").Groups[1].Value;
+                if (history.Count == 0 || history[^1] != url) history.Add(url);
+                client.OnPageFinished(this, url);
             }
-            Url = url;
-            Title = Regex.Match(page, "<title>(.*?)</title>").Groups[1].Value;
-            if (history.Count == 0 || history[^1] != url) history.Add(url);
-            client.OnPageFinished(this, url);
         }
 
         /// <summary>A link or a redirect: loaded unless the client overrides it.</summary>
