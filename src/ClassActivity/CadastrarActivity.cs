@@ -109,9 +109,10 @@ namespace Lanrora.ClassActivity
                     catch (Exception)
                     {
 
-                        // If the file cannot be created, a toast is shown and the camera is never
-                        // started.
+                        // If the file cannot be created, a toast is shown, the page's request is
+                        // answered with null and the camera is never started.
                         Toast.MakeText(WebViewActivity, "A foto não pode ser criada, tente novamente!", ToastLength.Short).Show();
+                        WebViewActivity.mUploadMessage.OnReceiveValue(null);
                         return;
 
                     }
@@ -247,7 +248,7 @@ namespace Lanrora.ClassActivity
             if (resultCode == Result.Canceled)
             {
                 //Return empty array
-                mUploadMessage.OnReceiveValue(null);
+                mUploadMessage?.OnReceiveValue(null);
                 picture = null;
                 return;
             }
@@ -307,8 +308,9 @@ namespace Lanrora.ClassActivity
 
         /// <summary>
         /// Handles request code 0, the storage request made by OnShowFileChooser. When the first
-        /// result is granted, it passes the second entry of permissions to AuxiliarLib.ChamarPDF.
-        /// The file request itself was already refused with false.
+        /// result is granted and the request carried a second entry, it passes that entry to
+        /// AuxiliarLib.ChamarPDF; OnShowFileChooser asks with the permission alone. The file
+        /// request itself was already refused with false.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
@@ -320,7 +322,7 @@ namespace Lanrora.ClassActivity
             {
 
                 if (grantResults.Length > 0 &&
-                    grantResults[0] == Permission.Granted)
+                    grantResults[0] == Permission.Granted && permissions.Length > 1)
                 {
 
                     auxLib.ChamarPDF(permissions[1]);

@@ -28,7 +28,7 @@ namespace Lanrora.ClassActivity
         /// <summary>
         /// Handed to the error screen as the retry target when showing the success message throws.
         /// </summary>
-        private string login = "login";
+        private string login = "Login";
 
 
 		protected override void OnCreate(Bundle savedInstanceState)

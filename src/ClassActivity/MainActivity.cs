@@ -173,6 +173,7 @@ namespace Lanrora.ClassActivity
             try
             {
                 //A variavel tentativa faz 3 tentativas e pula todo o procedimento
+                tentativa = 0;
                 while (pushid == null && tentativa < 3)
                 {
                     tentativa += 1;
@@ -252,6 +253,8 @@ namespace Lanrora.ClassActivity
                 tentativa += 1;
                 //Aguarda 3 segundos para gerar o pushId do Firebase
                 await Task.Delay(3000);
+                //Pega o pushId do Firebase 
+                pushid = FirebaseInstanceId.Instance.Token;
             }
             try
             {                
@@ -287,7 +290,11 @@ namespace Lanrora.ClassActivity
                 else if (retorno.Equals(ConstantesGlobal.ERROR_HTTP))
                 {
                     progressBar.Visibility = ViewStates.Invisible;
-                    AutoLogar();
+                    if (tentativaAutologin <= 2)
+                    {
+                        tentativaAutologin++;
+                        AutoLogar();
+                    }
 
                     //Ocorreu algum erro da página
                 }

@@ -133,6 +133,7 @@ namespace Lanrora.ClassActivity
                     view.StopLoading();
                     aux.ChamarLogin();
                     contextWebConteudoActivity.Finish();
+                    return true;
                 }
                 //Cria o progresso na activity caso não exista
                 if (mostrarProgresso == false)
@@ -153,7 +154,7 @@ namespace Lanrora.ClassActivity
                 else
                 {
                     view.LoadUrl(url);
-                    return false;
+                    return true;
                 }
             }
 
@@ -177,6 +178,7 @@ namespace Lanrora.ClassActivity
                     view.StopLoading();
                     aux.ChamarLogin();
                     contextWebConteudoActivity.Finish();
+                    return;
                 }
 
                 //Passa a url inicial uma unica vez

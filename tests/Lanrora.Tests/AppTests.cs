@@ -177,6 +177,8 @@ public class AppTests
         Do("tap btnCadastrar", "upload");
         Assert.Equal("refused", Device.FileInput);
         Assert.Equal(Android.Manifest.Permission.WriteExternalStorage, Device.PermissionRequest.Value.Permissions.Single());
+        Do("grant", "upload");
+        Assert.Equal("Enviar Imagem", Dialog.Title);
     }
 
     [Fact]
@@ -258,6 +260,7 @@ public class AppTests
         Assert.Equal(new[] { "WebloadActivity" }, Device.Stack.Select(a => a.GetType().Name));
         Do("link " + App + "Home/Boletos", "link http://app.portal.example/");
         Assert.Equal("MainActivity", Top);
+        Assert.Empty(Device.Dialogs);
     }
 
     [Fact]
