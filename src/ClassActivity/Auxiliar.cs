@@ -43,15 +43,15 @@ namespace Lanrora.ClassActivity
 
         public void ChamarLogin()
         {
-            Intent intentSingUp = new Intent(context, typeof(MainActivity));
-            context.StartActivity(intentSingUp);
+            Intent intentLogin = new Intent(context, typeof(MainActivity));
+            context.StartActivity(intentLogin);
         }
 
         public void ChamarWebApp(string url)
         {
-            Intent intentSingUp = new Intent(context, typeof(WebloadActivity));
-            intentSingUp.PutExtra("URL", url);
-            context.StartActivity(intentSingUp);
+            Intent intentWebApp = new Intent(context, typeof(WebloadActivity));
+            intentWebApp.PutExtra("URL", url);
+            context.StartActivity(intentWebApp);
         }
 
         public void ChamarCadastrar()
@@ -62,9 +62,9 @@ namespace Lanrora.ClassActivity
 
         public void ChamarWebConteudo(string url)
         {
-            Intent intentCadastrar = new Intent(context, typeof(WebConteudoActivity));
-            intentCadastrar.PutExtra("URL", url);
-            context.StartActivity(intentCadastrar);
+            Intent intentWebConteudo = new Intent(context, typeof(WebConteudoActivity));
+            intentWebConteudo.PutExtra("URL", url);
+            context.StartActivity(intentWebConteudo);
         }
 
         public void ChamarLembrar()

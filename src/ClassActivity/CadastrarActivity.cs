@@ -60,11 +60,11 @@ namespace Lanrora.ClassActivity
         {
             private AlertDialog.Builder alerta;
             private Dialog caixaAlerta;
-            CadastrarActivity WebViewActivity;
+            CadastrarActivity cadastrarActivity;
 
             public CustomWebChromeClient(CadastrarActivity activity)
             {
-                WebViewActivity = activity;
+                cadastrarActivity = activity;
             }
 
             /// <summary>
@@ -77,19 +77,19 @@ namespace Lanrora.ClassActivity
             public override bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams)
             {
 
-                var status = ContextCompat.CheckSelfPermission(WebViewActivity, Manifest.Permission.WriteExternalStorage);
+                var status = ContextCompat.CheckSelfPermission(cadastrarActivity, Manifest.Permission.WriteExternalStorage);
                 if (status.ToString() == "Denied")
                 {
-                    ActivityCompat.RequestPermissions(WebViewActivity, new string[] { Manifest.Permission.WriteExternalStorage }, 0);
+                    ActivityCompat.RequestPermissions(cadastrarActivity, new string[] { Manifest.Permission.WriteExternalStorage }, 0);
                 }
 
                 if (status.ToString() == "Denied")
                 {
                     return false;
                 }
-                WebViewActivity.mUploadMessage = filePathCallback;
+                cadastrarActivity.mUploadMessage = filePathCallback;
 
-                alerta = new AlertDialog.Builder(WebViewActivity);
+                alerta = new AlertDialog.Builder(cadastrarActivity);
                 alerta.SetTitle("Enviar Imagem");
                 alerta.SetMessage("Deseja enviar imagem da galeria ou tirar uma foto?");
                 alerta.SetPositiveButton("Camera", (senderAlert, args) =>
@@ -111,8 +111,8 @@ namespace Lanrora.ClassActivity
 
                         // If the file cannot be created, a toast is shown, the page's request is
                         // answered with null and the camera is never started.
-                        Toast.MakeText(WebViewActivity, "A foto não pode ser criada, tente novamente!", ToastLength.Short).Show();
-                        WebViewActivity.mUploadMessage.OnReceiveValue(null);
+                        Toast.MakeText(cadastrarActivity, "A foto não pode ser criada, tente novamente!", ToastLength.Short).Show();
+                        cadastrarActivity.mUploadMessage.OnReceiveValue(null);
                         return;
 
                     }
@@ -120,9 +120,9 @@ namespace Lanrora.ClassActivity
                     // Continue only if the File was successfully created
                     if (photoFile != null)
                     {
-                        Android.Net.Uri photoURI = FileProvider.GetUriForFile(WebViewActivity, "com.Elberio.lanrora.fileprovider", photoFile);
+                        Android.Net.Uri photoURI = FileProvider.GetUriForFile(cadastrarActivity, "com.Elberio.lanrora.fileprovider", photoFile);
                         camIntent.PutExtra(MediaStore.ExtraOutput, photoURI);
-                        WebViewActivity.StartActivityForResult(camIntent, FILECHOOSER_RESULTCODE);
+                        cadastrarActivity.StartActivityForResult(camIntent, FILECHOOSER_RESULTCODE);
                     }
                 });
                 alerta.SetNegativeButton("Galeria", (senderAlert, args) =>
@@ -131,7 +131,7 @@ namespace Lanrora.ClassActivity
                     i.PutExtra(Intent.ExtraAllowMultiple, true);
                     i.AddCategory(Intent.CategoryOpenable);
                     i.SetType("*/*");
-                    WebViewActivity.StartActivityForResult(Intent.CreateChooser(i, "File Chooser"), FILECHOOSER_RESULTCODE);
+                    cadastrarActivity.StartActivityForResult(Intent.CreateChooser(i, "File Chooser"), FILECHOOSER_RESULTCODE);
                 });
                 // Non-cancelable, so the dialog can only be closed with Camera or Galeria.
                 alerta.SetCancelable(false);
@@ -159,7 +159,7 @@ namespace Lanrora.ClassActivity
             {
                 var timestamp = GetTimestamp(DateTime.Now);
                 var pictureFile = "IMG_" + timestamp;
-                var storageDir = WebViewActivity.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures);
+                var storageDir = cadastrarActivity.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures);
                 var picture = Java.IO.File.CreateTempFile(pictureFile, ".jpg", storageDir);
                 pictureFilePath = picture.AbsolutePath;
                 return picture;
