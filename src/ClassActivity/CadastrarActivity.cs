@@ -279,8 +279,7 @@ namespace Lanrora.ClassActivity
                         results = new Android.Net.Uri[count];
                         for (int i = 0; i < count; ++i)
                         {
-                            Android.Net.Uri result = data.ClipData.GetItemAt(i).Uri;
-                            results[i] = result;
+                            results[i] = data.ClipData.GetItemAt(i).Uri;
 
                         }
                     }
@@ -314,9 +313,7 @@ namespace Lanrora.ClassActivity
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            Auxiliar aux = new Auxiliar(this);
             AuxiliarLib auxLib = new AuxiliarLib(this);
-            Permission status = ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage);
 
             if (requestCode == 0)
             {
@@ -427,8 +424,6 @@ namespace Lanrora.ClassActivity
             /// </summary>
             public bool ValidacaoShouldAndStart(WebView view, string url, Bitmap favicon)
             {
-                ConstantesGlobal constantes = new ConstantesGlobal();
-
                 progressBar.Visibility = ViewStates.Visible;
                 if (aux == null) { aux = new Auxiliar(contextCadastrarActivity); }
 

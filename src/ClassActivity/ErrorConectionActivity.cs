@@ -33,10 +33,9 @@ namespace Lanrora.ClassActivity
 
             //Recebe a url, caso a página URL dê erro vai retornar no botão Tentar novamente emitir um toast que não 
             //encontrou alguma coisa e o autro botão literalmente não volta caso clique
-            String getURL = Intent.GetStringExtra("URL") ?? "Data not available";
             // A missing extra becomes the fallback text, which a retry would pass on to the
             // web-app screen as its URL.
-            urlRecarrega = getURL;
+            urlRecarrega = Intent.GetStringExtra("URL") ?? "Data not available";
 
             aux = new Auxiliar(this);
             auxLib = new AuxiliarLib(this);

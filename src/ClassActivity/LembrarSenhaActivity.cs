@@ -63,10 +63,8 @@ namespace Lanrora.ClassActivity
             progressBar.Visibility = ViewStates.Visible;
             var auxLib = new LembrarSenhaLib(this);
             String email = txEmail.Text;
-            string sucesso;
 
-            string result = await auxLib.LembrarSenha(email, this.GetString(Resource.String.idioma));
-            sucesso = result;
+            string sucesso = await auxLib.LembrarSenha(email, this.GetString(Resource.String.idioma));
             if (sucesso == null) 
             {
 

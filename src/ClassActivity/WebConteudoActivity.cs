@@ -54,9 +54,7 @@ namespace Lanrora.ClassActivity
         //Verifica as permissões do aplicativo
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {            
-            var aux = new Auxiliar(this);
             var auxLib = new AuxiliarLib(this);
-            var requerPermission = ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage);
             if (requestCode == 0)
             {
                 if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
