@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
