@@ -223,7 +223,7 @@ namespace Lanrora.ClassActivity
                 }
                 else
                 {
-                    System.Console.WriteLine("ocelot" + pushid);
+                    System.Console.WriteLine("pushid: " + pushid);
                     aux.ChamarWebApp(retorno);
                     RunOnUiThread(() =>
                     {
